@@ -755,4 +755,42 @@ public class GameManager : NetworkBehaviour {
 
 	public PopupRide popupRide;
 
+	#region UNET
+	protected static void InvokeRpcRpcEffect(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("RPC RpcEffect called on server.");
+			return;
+		}
+		((GameManager)obj).RpcEffect(reader.ReadString(), reader.ReadVector3());
+	}
+
+	public void CallRpcEffect(string effect, Vector3 position)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("RPC Function RpcEffect called on client.");
+			return;
+		}
+
+		NetworkWriter writer = new NetworkWriter();
+		writer.Write((short)0);
+		writer.Write((short)2);
+		writer.WritePackedUInt32((uint)kRpcRpcEffect);
+		writer.Write(GetComponent<NetworkIdentity>().netId);
+		writer.Write(effect);
+		writer.Write(position);
+		SendRPCInternal(writer, 0, "RpcEffect");
+	}
+
+	static GameManager()
+	{
+		GameManager.kRpcRpcEffect = -1811596744;
+		NetworkBehaviour.RegisterRpcDelegate(typeof(GameManager), GameManager.kRpcRpcEffect, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcEffect));
+		NetworkCRC.RegisterBehaviour("GameManager", 0);
+	}
+
+	static int kRpcRpcEffect;
+	#endregion // UNET
 }

@@ -232,7 +232,7 @@ public class TankAI : NetworkBehaviour
             if (lastAttackable != newAttackable)
             {
                 var ai = targetObject.GetComponent<TankAI>();
-                var renderer = ai.m_targetCanvas.GetComponentInChildren<Renderer>();
+                var renderer = ai.m_targetCanvas.GetComponentInChildren<Renderer>(true);
                 // This tints the marker on the target's canvas. The colour changes only when
                 // attackability flips.
                 renderer.material.color = newAttackable ? Color.green : Color.red;

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using UnityEngine.Networking;
 using UnityEngine;
 using Newtonsoft.Json;
+using System.Runtime.InteropServices;
 
 public class TankSetup : NetworkBehaviour
 {
@@ -531,4 +532,140 @@ public class TankSetup : NetworkBehaviour
 	{
 		m_Collider.gameObject.layer = active ? GameManager.activeLayer : GameManager.inactiveLayer;
 	}
+
+	#region UNET
+	private void UNetVersion() {}
+
+	public string Networkm_PlayerName
+	{
+		get { return m_PlayerName; }
+		[param: In]
+		set { base.SetSyncVar<string>(value, ref this.m_PlayerName, 1u); }
+	}
+
+	public int Networkm_PlayerNumber
+	{
+		get { return m_PlayerNumber; }
+		[param: In]
+		set { base.SetSyncVar<int>(value, ref this.m_PlayerNumber, 4u); }
+	}
+
+	public int NetworkcurrentRanking
+	{
+		get { return currentRanking; }
+		[param: In]
+		set
+		{
+			if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+			{
+				base.syncVarHookGuard = true;
+				this.OnCurrentRankingChanged(value);
+				base.syncVarHookGuard = false;
+			}
+			base.SetSyncVar<int>(value, ref this.currentRanking, 16384u);
+		}
+	}
+
+	static protected void InvokeCmdCmdRequestDisconnect(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("Command CmdRequestDisconnect called on client.");
+			return;
+		}
+		((TankSetup)obj).CmdRequestDisconnect();
+	}
+
+	protected static void InvokeRpcTargetReconnect(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("TargetRPC TargetReconnect called on server.");
+			return;
+		}
+		((TankSetup)obj).TargetReconnect(ClientScene.readyConnection, reader.ReadString());
+	}
+
+	protected static void InvokeRpcTargetContinue(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("TargetRPC TargetContinue called on server.");
+			return;
+		}
+		((TankSetup)obj).TargetContinue(ClientScene.readyConnection, reader.ReadString(), reader.ReadBoolean());
+	}
+
+	public void CallCmdRequestDisconnect()
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("Command function CmdRequestDisconnect called on server.");
+			return;
+		}
+
+		if (isServer)
+		{
+			CmdRequestDisconnect();
+			return;
+		}
+
+		NetworkWriter writer = new NetworkWriter();
+		writer.Write((short)0);
+		writer.Write((short)5);
+		writer.WritePackedUInt32((uint)kCmdCmdRequestDisconnect);
+		writer.Write(GetComponent<NetworkIdentity>().netId);
+		SendCommandInternal(writer, 0, "CmdRequestDisconnect");
+	}
+
+	public void CallTargetReconnect(NetworkConnection target, string ticket)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("TargetRPC Function TargetReconnect called on client.");
+			return;
+		}
+
+		NetworkWriter writer = new NetworkWriter();
+		writer.Write((short)0);
+		writer.Write((short)2);
+		writer.WritePackedUInt32((uint)kTargetRpcTargetReconnect);
+		writer.Write(GetComponent<NetworkIdentity>().netId);
+		writer.Write(ticket);
+		SendTargetRPCInternal(target, writer, 0, "TargetReconnect");
+	}
+
+	public void CallTargetContinue(NetworkConnection target, string ticket, bool online)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("TargetRPC Function TargetContinue called on client.");
+			return;
+		}
+
+		NetworkWriter writer = new NetworkWriter();
+		writer.Write((short)0);
+		writer.Write((short)2);
+		writer.WritePackedUInt32((uint)kTargetRpcTargetContinue);
+		writer.Write(GetComponent<NetworkIdentity>().netId);
+		writer.Write(ticket);
+		writer.Write(online);
+		SendTargetRPCInternal(target, writer, 0, "TargetContinue");
+	}
+
+	static TankSetup()
+	{
+		TankSetup.kCmdCmdRequestDisconnect = -1254011263;
+		NetworkBehaviour.RegisterCommandDelegate(typeof(TankSetup), TankSetup.kCmdCmdRequestDisconnect, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdRequestDisconnect));
+		TankSetup.kTargetRpcTargetReconnect = 1471284402;
+		NetworkBehaviour.RegisterRpcDelegate(typeof(TankSetup), TankSetup.kTargetRpcTargetReconnect, new NetworkBehaviour.CmdDelegate(InvokeRpcTargetReconnect));
+		TankSetup.kTargetRpcTargetContinue = -629475181;
+		NetworkBehaviour.RegisterRpcDelegate(typeof(TankSetup), TankSetup.kTargetRpcTargetContinue, new NetworkBehaviour.CmdDelegate(InvokeRpcTargetContinue));
+		NetworkCRC.RegisterBehaviour("TankSetup", 0);
+	}
+
+	static int kCmdCmdRequestDisconnect;
+	static int kTargetRpcTargetReconnect;
+	static int kTargetRpcTargetContinue;
+	#endregion // UNET
 }

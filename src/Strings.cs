@@ -1,0 +1,5 @@
+public class Strings
+{
+	public string id;
+	public string text;
+}
