@@ -9,7 +9,7 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		float seconds = args.Length > 0 ? float.Parse(args[0]) : 60f;
-		UnityEngine.Random.InitState(args.Length > 1 ? int.Parse(args[1]) : 7);
+		UnityEngine.Random.InitState(args.Length > 1 ? int.Parse(args[1]) : 1);
 
 		BattleScene.ChooseInLobby(201, "Player");
 		BattleScene scene = BattleScene.Build();
