@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using UnityEngine.Networking;
 using Vectrosity;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 public class TankAI : NetworkBehaviour
 {
@@ -83,7 +84,7 @@ public class TankAI : NetworkBehaviour
         {
             TankAI gunnerTankAI = gunnerPlayer.GetComponent<TankAI>();
             gunnerTankAI.driverPlayer = null;
-            gunnerTankAI.isGunner = false;
+            gunnerTankAI.NetworkisGunner = false;
             gunnerPlayer = null;
         }
         if (driverPlayer)
@@ -94,10 +95,10 @@ public class TankAI : NetworkBehaviour
                 driverTankAI.gunnerPlayer = null;
                 // 1000 marks "no gunner angle".
                 driverTankAI.gunnerTargetAngle = 1000f;
-                driverPlayer.GetComponent<TankSetup>().gunnerName = string.Empty;
+                driverPlayer.GetComponent<TankSetup>().NetworkgunnerName = string.Empty;
             }
             driverPlayer = null;
-            isGunner = false;
+            NetworkisGunner = false;
         }
     }
 
@@ -633,10 +634,10 @@ public class TankAI : NetworkBehaviour
         // This tank becomes the driver and the requester its gunner. Each owner is told its role
         // by TargetRpc, and every client plays the boarding effect.
         gunnerPlayer = rideRequester;
-        GetComponent<TankSetup>().gunnerName = gunnerPlayer.GetComponent<TankSetup>().m_PlayerName;
+        GetComponent<TankSetup>().NetworkgunnerName = gunnerPlayer.GetComponent<TankSetup>().m_PlayerName;
         TankAI targetTankAI = gunnerPlayer.GetComponent<TankAI>();
         targetTankAI.driverPlayer = gameObject;
-        targetTankAI.isGunner = true;
+        targetTankAI.NetworkisGunner = true;
         targetTankAI.SetGunner(true);
         targetTankAI.TargetBeGunner(gunnerPlayer.GetComponent<NetworkIdentity>().connectionToClient, gameObject);
         TargetBeDriver(GetComponent<NetworkIdentity>().connectionToClient, gunnerPlayer);
@@ -771,4 +772,21 @@ public class TankAI : NetworkBehaviour
     }
 
 
+	#region UNET
+	public bool NetworkisGunner
+	{
+		get { return isGunner; }
+		[param: In]
+		set
+		{
+			if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+			{
+				base.syncVarHookGuard = true;
+				this.OnGunnerChanged(value);
+				base.syncVarHookGuard = false;
+			}
+			base.SetSyncVar<bool>(value, ref this.isGunner, 2u);
+		}
+	}
+	#endregion // UNET
 }

@@ -543,6 +543,22 @@ public class TankSetup : NetworkBehaviour
 		set { base.SetSyncVar<string>(value, ref this.m_PlayerName, 1u); }
 	}
 
+	public string NetworkgunnerName
+	{
+		get { return gunnerName; }
+		[param: In]
+		set
+		{
+			if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+			{
+				base.syncVarHookGuard = true;
+				this.OnGunnerChanged(value);
+				base.syncVarHookGuard = false;
+			}
+			base.SetSyncVar<string>(value, ref this.gunnerName, 2u);
+		}
+	}
+
 	public int Networkm_PlayerNumber
 	{
 		get { return m_PlayerNumber; }
