@@ -135,8 +135,8 @@ namespace UnityEngine.Networking
 			{
 				if (!id) continue;
 				var go = id.gameObject;
-				UnSpawn(go);
-				// As the client's clean-up: spawned copies are destroyed, scene objects switched off.
+				// As UNet's StopHost: no OnNetworkDestroy; the client's clean-up destroys spawned copies, switches scene objects off.
+				id.conn = null; id.spawned = id.local = id.auth = false;
 				if (!id.scene) Object.Destroy(go);
 				else go.SetActive(false);
 			}
