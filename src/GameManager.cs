@@ -589,7 +589,7 @@ public class GameManager : NetworkBehaviour {
 		info.upgradePenetration = i.m_Setup.upgradePenetration;
 		// Continue tickets get half of max HP, or full HP when start4 is set. Plain reconnects
 		// keep the current health.
-		info.health = isContinue ? (start4 ? i.m_Setup.desc.HP : i.m_Setup.desc.HP * 0.5f) : i.m_Health.m_CurrentHealth;
+		info.health = isContinue ? (start4 ? Global.desc.get(info.id).HP : i.m_Setup.desc.HP * 0.5f) : i.m_Health.m_CurrentHealth;
 		// Continue halves the score with truncation: 37 becomes 18. start4 always zeroes it.
 		info.score = start4 ? 0 : (isContinue ? ((int)(i.m_Health.m_nScore * 0.5f)) : i.m_Health.m_nScore);
 		info.posx = i.m_Instance.transform.position.x;
