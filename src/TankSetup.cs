@@ -105,6 +105,7 @@ public class TankSetup : NetworkBehaviour
 	{
 		this.promoteLevel = 0;
 		this.equips.Clear();
+		equipLevel = new int[4];
 
 		foreach (var e in equips)
 		{
