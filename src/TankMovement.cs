@@ -638,8 +638,8 @@ public class TankMovement : NetworkBehaviour
             if (collisionTime + 1.0f < Time.time)
             {
                 collisionTime = Time.time;
-				// both tanks get the contact: the other's own message must not damage both again
-				collision.gameObject.GetComponent<TankMovement>().collisionTime = Time.time;
+                // Both tanks get the contact, so the other's own message must not damage both again.
+                collision.gameObject.GetComponent<TankMovement>().collisionTime = Time.time;
                 float myWeight = m_Setup.desc.weight;
                 float otherWeight = collision.gameObject.GetComponent<TankSetup>().desc.weight;
                 float totalWeight = myWeight + otherWeight;
