@@ -218,6 +218,9 @@ public class BattleScene
 		gameManager.selectDriverObject.SetActive(false);
 		gameManager.rideButton = Add<Button>("RideButton", ui);
 		gameManager.rideButton.onClick.AddListener(gameManager.OnRideButton);
+		GameObject rideLabel = Make("Text", gameManager.rideButton.transform, typeof(RectTransform), typeof(Text), typeof(LocalizeText));
+		rideLabel.GetComponent<LocalizeText>().stringId = "ride";
+		rideLabel.SetActive(true);
 		manager.SetActive(true);
 		scene.gameManager = gameManager;
 		scene.rideButton = gameManager.rideButton;
