@@ -86,6 +86,8 @@ public class TankAI : NetworkBehaviour
             gunnerTankAI.driverPlayer = null;
             gunnerTankAI.NetworkisGunner = false;
             gunnerPlayer = null;
+            gunnerTargetAngle = 1000f;
+            m_Setup.NetworkgunnerName = string.Empty;
         }
         if (driverPlayer)
         {

@@ -136,6 +136,8 @@ public class RidingTests : Play
 		driver.GetComponent<TankHealth>().Damage(rider, 10000);
 		Assert.False(rider.GetComponent<TankHealth>().IsAlive);
 		driver.SetActive(false);
+		Assert.Equal(1000f, AI(driver).gunnerTargetAngle);
+		Assert.Equal("Player", driver.GetComponent<TankSetup>().m_NameText.text);
 		Assert.Null(AI(rider).driverPlayer);
 		Assert.False(AI(rider).isGunner);
 		Shown(true);
