@@ -294,7 +294,7 @@ public class CombatTests : Play
 	}
 
 	[Fact]
-	public void LocalizedLabelShowsItsStringAndKeepsItsTextForAnUnknownId()
+	public void LocalizedLabelShowsItsStringAndKeepsItsTextForAnUnknownIdOrNoDescriptions()
 	{
 		Start();
 		Text label = scene.rideButton.GetComponentInChildren<Text>();
@@ -305,5 +305,14 @@ public class CombatTests : Play
 		label.gameObject.SetActive(false);
 		label.gameObject.SetActive(true);
 		Assert.Equal("Board", label.text);
+
+		Descriptions desc = Global.desc;
+		Global.desc = null;
+		label.GetComponent<LocalizeText>().stringId = "ride";
+		label.gameObject.SetActive(false);
+		label.gameObject.SetActive(true);
+		Global.desc = desc;
+		Assert.Equal("Board", label.text);
+		NoErrors();
 	}
 }
