@@ -472,6 +472,7 @@ namespace UnityEngine
 		internal static void Deactivate(GameObject g)
 		{
 			foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour b) { if (b.enabled && b.awoken) Msg(b, "OnDisable"); StopAll(b); }
+			Physics.Forget(g);
 			foreach (var t in g.transform.children.ToArray()) if (t.go.self) Deactivate(t.go);
 		}
 		internal static void Kill(Object o)

@@ -182,6 +182,11 @@ namespace UnityEngine
 			foreach (var kv in now) if (!old.ContainsKey(kv.Key)) Contact(kv.Key.Item1, kv.Key.Item2, kv.Value, true);
 			foreach (var kv in old) if (!now.ContainsKey(kv.Key)) Contact(kv.Key.Item1, kv.Key.Item2, kv.Value, false);
 		}
+		// A collider switched off leaves its contacts, so switched on again it touches anew.
+		internal static void Forget(GameObject g)
+		{
+			foreach (var k in pairs.Keys.Where(k => k.Item1.gameObject == g || k.Item2.gameObject == g).ToList()) pairs.Remove(k);
+		}
 		static void Contact(Collider a, Collider b, bool trigger, bool enter)
 		{
 			if (trigger) { Tell(a, enter ? "OnTriggerEnter" : "OnTriggerExit", b); Tell(b, enter ? "OnTriggerEnter" : "OnTriggerExit", a); }

@@ -6,11 +6,9 @@ using Xunit;
 
 public class SpawnTests : Play
 {
-	// An item put down the way ItemSpawner does it, then one step for the touch. The step before lets
-	// the stand-in's physics see a picked-up item gone before the pool hands it out again.
+	// An item put down the way ItemSpawner does it, then one step for the touch.
 	static GameObject Drop(int itemId, GameObject on)
 	{
-		EngineHost.Step();
 		Pool pool = SpawnManager.instance.GetPool("Item");
 		GameObject item = pool.GetFromPool(on.transform.position);
 		item.GetComponent<Item>().Setup(itemId);
