@@ -28,10 +28,8 @@ public class DrivingTests : Play
 	GameObject AddClient(int unitId)
 	{
 		client = new NetworkConnection { connectionId = 5, address = "10.0.0.5" };
-		NetworkServer.AddExternalConnection(client);
 		Global.userData.lastUnitId = unitId;
-		scene.networkManager.OnServerAddPlayer(client, 0);
-		return GameManager.m_Tanks.Last().m_Instance;
+		return Join(client);
 	}
 
 	// The stick held towards a world heading, as the player's joystick turns it into the hull's input.

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,6 +24,14 @@ public abstract class Play
 	protected static void Run(float seconds)
 	{
 		EngineHost.Run(seconds);
+	}
+
+	// A remote player arrives on its own connection (what is sent to it is dropped); returns its tank.
+	protected GameObject Join(NetworkConnection connection)
+	{
+		NetworkServer.AddExternalConnection(connection);
+		scene.networkManager.OnServerAddPlayer(connection, 0);
+		return GameManager.m_Tanks.Last().m_Instance;
 	}
 
 	protected GameObject MyTank

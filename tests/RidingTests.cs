@@ -19,10 +19,7 @@ public class RidingTests : Play
 	// The remote player arrives and its client asks for its unit.
 	GameObject Join(int id, string name)
 	{
-		var c = new NetworkConnection { connectionId = id, address = "10.0.0." + id };
-		NetworkServer.AddExternalConnection(c);
-		scene.networkManager.OnServerAddPlayer(c, 0);
-		GameObject tank = GameManager.m_Tanks.Last().m_Instance;
+		GameObject tank = Join(new NetworkConnection { connectionId = id, address = "10.0.0." + id });
 		tank.GetComponent<TankHealth>().CmdRequestSpawn(101, new int[0], 0, 0, name, "");
 		return tank;
 	}

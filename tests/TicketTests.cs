@@ -106,9 +106,7 @@ public class TicketTests : Play
 	{
 		Start(201);
 		// A remote player after the host's own: the loop goes on after the host's game stops.
-		NetworkConnection remote = new NetworkConnection { connectionId = 5, address = "10.0.0.5" };
-		NetworkServer.AddExternalConnection(remote);
-		scene.networkManager.OnServerAddPlayer(remote, 0);
+		Join(new NetworkConnection { connectionId = 5, address = "10.0.0.5" });
 		PlayedSome();
 		MyTank.GetComponent<TankHealth>().Networkm_CurrentHealth = 300;
 
@@ -152,13 +150,7 @@ public class TicketTests : Play
 		Start(201);
 		NetworkConnection zombie = new NetworkConnection { connectionId = 5, address = "10.0.0.5" };
 		NetworkConnection quiet = new NetworkConnection { connectionId = 6, address = "10.0.0.6" };
-		List<GameObject> tanks = new List<GameObject>();
-		foreach (NetworkConnection c in new[] { zombie, quiet })
-		{
-			NetworkServer.AddExternalConnection(c);
-			scene.networkManager.OnServerAddPlayer(c, 0);
-			tanks.Add(GameManager.m_Tanks[GameManager.m_Tanks.Count - 1].m_Instance);
-		}
+		List<GameObject> tanks = new List<GameObject> { Join(zombie), Join(quiet) };
 		Run(1);
 		zombie.lastMessageTime = Time.time - 600.1f;
 		quiet.lastMessageTime = Time.time - 599.9f;
