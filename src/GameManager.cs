@@ -437,12 +437,9 @@ public class GameManager : NetworkBehaviour {
 						playerNumber = item.m_Setup.m_PlayerNumber
 					};
 				}
-				rank++;
-
-				// Only the top five get a ranking here. Tanks below the board keep whatever value
-				// they already had.
-				item.m_Setup.NetworkcurrentRanking = rank;
 			}
+			rank++;
+			item.m_Setup.NetworkcurrentRanking = rank;
 		}
 		// Unused rows are blanked so a shrinking player count leaves no stale names. A blank row
 		// renders as " - 0" because the null name formats as empty.

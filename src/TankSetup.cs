@@ -421,6 +421,9 @@ public class TankSetup : NetworkBehaviour
 			SetLeader(false);
 		}
 		currentRanking = newRanking;
+		if (isLocalPlayer) {
+			GameManager.s_Instance.OnLeaderBoardChanged(GameManager.LeaderBoardItems.Operation.OP_DIRTY, 0);
+		}
 	}
 
 	public void SetLeader (bool leader) {

@@ -220,18 +220,24 @@ public class CombatTests : Play
 	}
 
 	[Fact]
-	public void PlayerOffTheBoardGetsItsRankedLineBelow()
+	public void LeaderFallingOffTheBoardGetsItsRankBelowAndLosesTheCrown()
 	{
 		Begin();
+		Me.Networkm_nScore = 38;
 		GameManager.s_Instance.UpdateLeaderBoard();
-		Me.Networkm_nScore = 5;
+		Assert.True(MyTank.GetComponent<TankSetup>().firstEmblem.activeSelf);
+		TankManager top = null;
 		for (int i = 0; i < 5; i++)
-			Spawn(101, 10 * i, 30, 0).m_Health.Networkm_nScore = 10 + i;
+			(top = Spawn(101, 10 * i, 30, 0)).m_Health.Networkm_nScore = 40 + 10 * i;
 		GameManager.s_Instance.UpdateLeaderBoard();
 		string text = scene.gameManager.m_LeaderBoardText.text;
 		Assert.DoesNotContain("\nPlayer", text);
-		Assert.Contains(" - 10\n...\n<color=#FFEB04>(", text);
-		Assert.EndsWith(") Player - 5\n</color>", text);
+		Assert.EndsWith(" - 40\n...\n<color=#FFEB04>(6) Player - 38\n</color>", text);
+		Run(1.1f);
+		Assert.Equal(new[] { top.m_Setup }, GameManager.m_Tanks.Select(t => t.m_Setup).Where(s => s.firstEmblem.activeSelf));
+		Me.Damage(top.m_Instance, 10000);
+		Run(0.2f);
+		Assert.False(scene.gameManager.m_KingSlayerText.gameObject.activeSelf);
 		NoErrors();
 	}
 
