@@ -511,6 +511,12 @@ public class TankMovement : NetworkBehaviour
         UpdateTurnSpeed();
     }
 
+    // TankSetup sends this after each stat upgrade; the speed upgrade raises the cap.
+    private void OnUpgrade()
+    {
+        UpdateMaxVelocity();
+    }
+
     void MoveToTarget()
     {
         if (isMoving)

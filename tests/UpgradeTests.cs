@@ -107,13 +107,12 @@ public class UpgradeTests : Play
 		Run(1);
 		Assert.Equal((Time.time - shooting.LastFireTime) / (3 * 0.67f), MyTank.GetComponent<TankAI>().m_ReloadSlider.value, 3);
 
-		// The speed cap takes the speed upgrades when it is next worked out (here, on a buff).
+		// The speed cap follows the speed upgrades at once.
 		body.velocity = Vector3.forward * 100;
 		EngineHost.Step();
 		float capped = body.velocity.magnitude;
 		for (int i = 0; i < 10; i++)
 			Popup.OnUpgradeButton((int)GameConst.UpgradeTypes.speed);
-		MyTank.GetComponent<TankBuf>().AddBuf((int)TankBuf.Buf.rapid, 1);
 		body.velocity = Vector3.forward * 100;
 		EngineHost.Step();
 		Assert.Equal(capped * 1.1f, body.velocity.magnitude, 2);
