@@ -399,6 +399,10 @@ public class TankSetup : NetworkBehaviour
 		else {
 			botLevelImage.gameObject.SetActive(false);
 		}
+		// The ride button's level rule follows the local player's total level.
+		if (isLocalPlayer) {
+			GameManager.s_Instance.RefreshRidingUI();
+		}
 	}
 
 	void SetTextBackgroundSize(Image backgroundImage,float width)

@@ -74,13 +74,14 @@ public class RidingTests : Play
 	[Fact]
 	public void RideButtonNeedsLevelNineAndWaitsFiveSeconds()
 	{
-		Start(101, 1);
-		TankSetup setup = MyTank.GetComponent<TankSetup>();
-		setup.SetUpgrades(7, 0, 0, 0, 0);
-		scene.gameManager.RefreshRidingUI();
-		Assert.False(scene.rideButton.interactable);
-		setup.SetUpgrades(8, 0, 0, 0, 0);
-		scene.gameManager.RefreshRidingUI();
+		Start(201, 1);
+		Run(1);
+		Assert.False(scene.rideButton.interactable);				// total level 2
+		for (int i = 0; i < 7; i++) {
+			Assert.False(scene.rideButton.interactable);
+			scene.gameManager.popupUpgrade.OnUpgradeButton((int)GameConst.UpgradeTypes.def);
+		}
+		Assert.Equal(9, MyTank.GetComponent<TankSetup>().GetTotalLevel());
 		Assert.True(scene.rideButton.interactable);
 
 		scene.rideButton.onClick.Invoke();
