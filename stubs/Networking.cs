@@ -87,12 +87,14 @@ namespace UnityEngine.Networking
 			if (id != null) id.assetId = assetId;
 			Spawn(obj);
 		}
-		// A new net id, then OnStartServer, and on the host's client OnStartClient (and the local player's starts).
-		public static void Spawn(GameObject obj)
+		public static void Spawn(GameObject obj) { Spawn(obj, null); }
+		// A new net id and connection (a player's, or none), then OnStartServer, and on the host's client OnStartClient (and the local player's starts).
+		static void Spawn(GameObject obj, NetworkConnection conn)
 		{
 			var id = obj ? obj.GetComponent<NetworkIdentity>() : null;
 			if (!active || id == null) { Debug.LogError("Spawn needs an active server and a NetworkIdentity: " + obj); return; }
 			if (id.spawned) return;
+			id.conn = conn;
 			id.id = new NetworkInstanceId(++lastId);
 			id.spawned = true;
 			spawned[id.id] = id;
@@ -102,14 +104,14 @@ namespace UnityEngine.Networking
 			foreach (var b in bs) EngineHost.Safe(b.OnStartClient);
 			if (id.isLocalPlayer) foreach (var b in bs) EngineHost.Safe(b.OnStartLocalPlayer);
 		}
-		// OnNetworkDestroy, then the object is forgotten; it stays as it is in the world.
+		// OnNetworkDestroy, then the object is forgotten; it stays as it is in the world, and keeps its connection until it is spawned again (as UNet's).
 		public static void UnSpawn(GameObject obj)
 		{
 			var id = obj != null ? obj.GetComponent<NetworkIdentity>() : null;
 			if (id == null || !id.spawned) return;
 			foreach (var b in obj.GetComponents<NetworkBehaviour>()) EngineHost.Safe(b.OnNetworkDestroy);
 			spawned.Remove(id.id);
-			id.id = default(NetworkInstanceId); id.conn = null; id.spawned = id.local = id.auth = false;
+			id.id = default(NetworkInstanceId); id.spawned = id.local = id.auth = false;
 		}
 		public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
 		{
@@ -117,7 +119,7 @@ namespace UnityEngine.Networking
 			if (id == null) return false;
 			id.conn = conn;
 			id.local = id.auth = conn != null && conn == localConnection;
-			Spawn(player);
+			Spawn(player, conn);
 			return true;
 		}
 		public static GameObject FindLocalObject(NetworkInstanceId netId) => spawned.TryGetValue(netId, out var id) && id ? id.gameObject : null;

@@ -172,6 +172,9 @@ public class DrivingTests : Play
 		Assert.False(client.isConnected);
 		Assert.False(move.gameObject.activeSelf);
 		Assert.DoesNotContain(GameManager.m_Tanks, t => t.m_Instance == move.gameObject);
+		Moves(move, 1, false);							// the steady run goes on past the disconnect
+		Run(0.2f);
+		NoErrors();
 	}
 
 	[Fact]
