@@ -608,11 +608,11 @@ public class TankAI : NetworkBehaviour
     [Command]
     public void CmdRideOk()
     { 
-		if (gunnerPlayer != null) {
+		if (gunnerPlayer != null || driverPlayer != null) {
 			return;
 		}
         // rideRequester 유효성 확인
-        if (rideRequester == null || rideRequester.GetComponent<TankAI>().driverPlayer != null)
+        if (rideRequester == null || rideRequester.GetComponent<TankAI>().driverPlayer != null || rideRequester.GetComponent<TankAI>().gunnerPlayer != null)
         {
             return;
         }

@@ -116,7 +116,12 @@ public class TankHealth : NetworkBehaviour
 			if (ai.gunnerPlayer != null)
 			{
 				TankHealth tHealth = ai.gunnerPlayer.GetComponent<TankHealth>();
-				tHealth.Damage(owner, tHealth.m_CurrentHealth);	// 게스트 사망
+				if (tHealth.IsAlive)
+				{
+					// 게스트 사망: no armour buff or spawn invincibility spares it.
+					tHealth.Networkm_CurrentHealth = 0;
+					tHealth.OnZeroHealth(owner);
+				}
 			}
 		}
 	}
@@ -390,6 +395,10 @@ public class TankHealth : NetworkBehaviour
 	[Command]	// 클라 -> 서버 요청. 승급
 	public void CmdRequestUpgrade(int unitId, int[] equips, int enchant, int research)
 	{
+		// Only to a child of the current unit, and only with a level to spend, as PopupUpgrade offers it.
+		if (Global.desc.@get(unitId).parent_id != m_Setup.desc.id || GetComponent<TankExp>().Level <= m_Setup.GetTotalLevel())
+			return;
+
 		// 서버에 배치
 		m_Manager.Upgrade(unitId, equips, enchant, research);
 	}
@@ -735,7 +744,7 @@ public class TankHealth : NetworkBehaviour
 					{
 						targetHealth.CallRpcHitEffect( targetHealth.transform.position, FIRE_DAMAGE_COUNT, FIRE_DAMAGE_INTERVAL, "ef_flameDamage" );
 						TankHealth owner_ss = owner.GetComponent<TankHealth>();
-						owner_ss.StartCoroutine(owner_ss.ApplyFireDamageCoroutine(targetHealth));
+						targetHealth.StartCoroutine(owner_ss.ApplyFireDamageCoroutine(targetHealth));	// runs on the target, whose OnDisable clears burning
 					}
 						
 				damage = UnityEngine.Random.Range(desc.damage_min, desc.damage_max);

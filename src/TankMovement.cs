@@ -531,11 +531,11 @@ public class TankMovement : NetworkBehaviour
             }
             
             // move towards target
-            // helps smoothly stop the tank
+            // helps smoothly stop the tank: full input beyond 1 unit, less within it (as the heading above)
             float movement = 0;
             if (dir.sqrMagnitude > 0)
             {
-                movement = dir.sqrMagnitude / 0;
+                movement = dir.sqrMagnitude / 1.0f;
                 movement = Mathf.Max( Mathf.Min(movement, 1.0f), 0.0f);
             }
 

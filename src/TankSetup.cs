@@ -80,6 +80,9 @@ public class TankSetup : NetworkBehaviour
 		teamId = 0;
 		m_IsReady = false;
 		firstEmblem.SetActive(false);
+		// A client's copy keeps what the server synced: OnStartClient switches it off to set it up.
+		if (isClient && !isServer)
+			return;
 		currentRanking = 0;
 		upgradeGold = 0;
 		upgradeSpeed = 0;
@@ -179,6 +182,9 @@ public class TankSetup : NetworkBehaviour
 
 	[Command]
 	public void CmdRequestUpgrade (int type) {
+		// A level is spent only while the exp level is above the total level, as PopupUpgrade offers it.
+		if (GetComponent<TankExp>().Level <= GetTotalLevel())
+			return;
 		if (type == (int)GameConst.UpgradeTypes.def) {
 			upgradeGold = upgradeGold + 1;
 		}

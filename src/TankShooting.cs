@@ -53,6 +53,7 @@ public class TankShooting : NetworkBehaviour
 		if (targetHealth == null || targetHealth == m_Health)
 			return;
 
-		m_Health.StartCoroutine(m_Health.ApplyDamageCoroutine(direction, hit.point, targetHealth, m_Setup.desc, m_Setup.enchantLevel, m_Setup.researchLevel, m_HitEffect));
+		// Run on the target, so the shooter leaving the game can't stop it before it clears the target's burning flag.
+		targetHealth.StartCoroutine(m_Health.ApplyDamageCoroutine(direction, hit.point, targetHealth, m_Setup.desc, m_Setup.enchantLevel, m_Setup.researchLevel, m_HitEffect));
 	}
 }

@@ -77,6 +77,11 @@ public class CombatTests : Play
 		Assert.InRange(gun.LastFireTime, fired + 3, fired + 3.1f);
 		Assert.InRange(ai.m_Instance.GetComponent<Rigidbody>().velocity.magnitude, 0, 0.1f);	// stopped
 
+		// A path's last unit eases off the input: 0.8 to go gives 0.64.
+		ai.m_AI.SetPathTo(ai.m_Instance.transform.position + ai.m_Instance.transform.forward * 0.8f, true);
+		EngineHost.Step();
+		Assert.Equal(0.64f, ai.m_Instance.GetComponent<TankMovement>().GetMovementInput(), 2);
+
 		Place(MyTank, 300, 300, 0);			// out of reach for 2 s
 		Run(2.1f);
 		Assert.NotSame(MyTank, ai.m_AI.GetTarget());

@@ -76,6 +76,7 @@ public class RidingTests : Play
 	{
 		Start(201, 1);
 		Run(1);
+		MyTank.GetComponent<TankExp>().GainExp(GameConst.GetLevelExp(9));
 		Assert.False(scene.rideButton.interactable);				// total level 2
 		for (int i = 0; i < 7; i++) {
 			Assert.False(scene.rideButton.interactable);
@@ -130,7 +131,7 @@ public class RidingTests : Play
 		rider.SetActive(true);
 		Ride(rider, driver);
 		Run(0.5f);
-		driver.GetComponent<TankSetup>().spawnServerTime = rider.GetComponent<TankSetup>().spawnServerTime = -10;
+		driver.GetComponent<TankSetup>().spawnServerTime = -10;	// the gunner is still in its 5 s of invincibility
 		driver.GetComponent<TankHealth>().Damage(rider, 10000);
 		Assert.False(rider.GetComponent<TankHealth>().IsAlive);
 		driver.SetActive(false);

@@ -7,11 +7,11 @@ using Xunit;
 
 public class TicketTests : Play
 {
-	// Score 37, exp 30, one speed upgrade, a place and a heading.
+	// Score 37, exp 60 (level 3), one speed upgrade, a place and a heading.
 	void PlayedSome()
 	{
 		MyTank.GetComponent<TankHealth>().Networkm_nScore = 37;
-		MyTank.GetComponent<TankExp>().GainExp(30);
+		MyTank.GetComponent<TankExp>().GainExp(60);
 		MyTank.GetComponent<TankSetup>().CmdRequestUpgrade((int)GameConst.UpgradeTypes.speed);
 		MyTank.transform.position = new Vector3(10, 0, 20);
 		MyTank.transform.rotation = Quaternion.Euler(0, 90, 0);
@@ -70,7 +70,7 @@ public class TicketTests : Play
 		Assert.False(NetworkServer.active);
 
 		NextGame();
-		Restored(201, 225, 18, 30);
+		Restored(201, 225, 18, 60);
 		Assert.Empty(TankSetup.continueTicket);
 		NoErrors();
 	}
@@ -116,7 +116,7 @@ public class TicketTests : Play
 		NoErrors();
 
 		NextGame();
-		Restored(201, 300, 37, 30);
+		Restored(201, 300, 37, 60);
 		Assert.Empty(TankSetup.reconnectTicket);
 		NoErrors();
 	}

@@ -36,6 +36,8 @@ public class UpgradeTests : Play
 		Assert.Equal(6, setup.GetTotalLevel());
 		Assert.Equal("6", LevelLabel(setup));
 		Assert.False(Popup.gameObject.activeSelf);
+		Popup.OnUpgradeButton(0);				// no level left: the server spends none
+		Assert.Equal(6, setup.GetTotalLevel());
 		NoErrors();
 	}
 
@@ -50,7 +52,11 @@ public class UpgradeTests : Play
 		TankHealth health = MyTank.GetComponent<TankHealth>();
 		health.Networkm_CurrentHealth = 99;     // 30 % of 330
 
+		Popup.OnPromoteButton(201);             // no level to spend yet
+		Assert.Equal(101, setup.desc.id);
+		MyTank.GetComponent<TankExp>().GainExp(GameConst.GetLevelExp(3));
 		Popup.OnPromoteButton(301);             // not a child of 101
+		health.CallCmdRequestUpgrade(301, new int[0], 0, 0);
 		Assert.Equal(101, setup.desc.id);
 
 		int smoke = SmokeCount;
@@ -79,6 +85,7 @@ public class UpgradeTests : Play
 		TankSetup setup = MyTank.GetComponent<TankSetup>();
 		TankShooting shooting = MyTank.GetComponent<TankShooting>();
 		Rigidbody body = MyTank.GetComponent<Rigidbody>();
+		MyTank.GetComponent<TankExp>().GainExp(GameConst.GetLevelExp(96));	// levels for the 95 upgrades below
 
 		// A 301 nearly head-on (armour 90 / cos 5°) in the line of fire: 101's shell (40-60) never gets through unupgraded.
 		TankSetup target = GameManager.m_Tanks.First(t => t.m_Setup != setup).m_Setup;
