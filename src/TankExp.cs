@@ -26,6 +26,12 @@ public class TankExp : NetworkBehaviour
 		}
 	}
 
+	// A level to spend: the exp level is above the tank's total level.
+	public bool HasLevelToSpend
+	{
+		get { return Level > GetComponent<TankSetup>().GetTotalLevel(); }
+	}
+
 	private void OnDisable()
 	{
 		// A pooled tank starts again from no exp.
@@ -49,8 +55,7 @@ public class TankExp : NetworkBehaviour
 		if (GameManager.s_Instance == null || GameManager.GetMyObject() != gameObject)
 			return;
 
-		TankSetup setup = GetComponent<TankSetup>();
-		bool canUpgrade = GetComponent<TankHealth>().IsAlive && Level > setup.GetTotalLevel();
+		bool canUpgrade = GetComponent<TankHealth>().IsAlive && HasLevelToSpend;
 		GameManager.s_Instance.popupUpgrade.gameObject.SetActive(canUpgrade);
 	}
 

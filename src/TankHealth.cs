@@ -396,7 +396,7 @@ public class TankHealth : NetworkBehaviour
 	public void CmdRequestUpgrade(int unitId, int[] equips, int enchant, int research)
 	{
 		// Only to a child of the current unit, and only with a level to spend, as PopupUpgrade offers it.
-		if (Global.desc.@get(unitId).parent_id != m_Setup.desc.id || GetComponent<TankExp>().Level <= m_Setup.GetTotalLevel())
+		if (Global.desc.@get(unitId).parent_id != m_Setup.desc.id || !GetComponent<TankExp>().HasLevelToSpend)
 			return;
 
 		// 서버에 배치

@@ -182,8 +182,8 @@ public class TankSetup : NetworkBehaviour
 
 	[Command]
 	public void CmdRequestUpgrade (int type) {
-		// A level is spent only while the exp level is above the total level, as PopupUpgrade offers it.
-		if (GetComponent<TankExp>().Level <= GetTotalLevel())
+		// A level is spent only while there is one, as PopupUpgrade offers it.
+		if (!GetComponent<TankExp>().HasLevelToSpend)
 			return;
 		if (type == (int)GameConst.UpgradeTypes.def) {
 			upgradeGold = upgradeGold + 1;
