@@ -52,7 +52,7 @@ public class AISpawner : NetworkBehaviour {
 	private string RandomName()
 	{
 		// Up to 20 tries for a name no current tank uses, then falls back to UserData.RandomName.
-		for (int attplayerIdempt = 0; attplayerIdempt < 20; attplayerIdempt++) {
+		for (int attempt = 0; attempt < 20; attempt++) {
 			string newName = dummyNames [UnityEngine.Random.Range (0, dummyNames.Length)];
 			IEnumerable<TankManager> tanks = GameManager.m_Tanks.Where (t => t.m_Setup.m_PlayerName == newName);
 			if (tanks.Count () == 0) {
@@ -105,16 +105,15 @@ public class AISpawner : NetworkBehaviour {
 		while (true) {
 			yield return waiter;
 
-			for (int attidx = 0; attidx < AISpawnIds.Count; attidx++) {
+			for (int i = 0; i < AISpawnIds.Count; i++) {
 				// The struct is a copy, but tanks is a shared list, so tanks added or removed here
 				// persist between passes.
-				AI_SPAWN_SET set = AISpawnIds[attidx];
-				int count = set.count;
-				ManageTanks (count, set.tier, 0, ref set.tanks);
+				AI_SPAWN_SET set = AISpawnIds[i];
+				ManageTanks (set.count, set.tier, 0, ref set.tanks);
 			}
 
-			for (int attidx = 0; attidx < NPCSpawnIds.Count; attidx++) {
-				NPC_SPAWN_SET set = NPCSpawnIds[attidx];
+			for (int i = 0; i < NPCSpawnIds.Count; i++) {
+				NPC_SPAWN_SET set = NPCSpawnIds[i];
 				ManageTanks (set.count, 0, set.id, ref set.tanks);
 			}
 
@@ -158,7 +157,7 @@ public class AISpawner : NetworkBehaviour {
 		bool showEffect = !firstSpawn;	// Suppress spawn effect on initial play
 		// Clamped at zero, so surplus tanks are never removed here.
 		int needTankCount = Math.Max(0, targetCount - tanks.Count);
-		for (int attidx = 0; attidx < needTankCount; attidx++) {
+		for (int i = 0; i < needTankCount; i++) {
 			Vector3 randPosCenter = this.transform.position;
 			int selUnitId = unitId;
 			// A tier above zero picks a random unit of that tier; tier zero uses unitId as given.
