@@ -326,13 +326,13 @@ public class TankHealth : NetworkBehaviour
 
 			// 원형으로 펼쳐지도록 각도 계산
 			// 해당 각도는 카메라의 시작 각도(0), 라디안값임.
-			float randomAngle = (float)i/itemCount * 2 * Mathf.PI;
+			float angle = (float)i/itemCount * 2 * Mathf.PI;
 
 			// 출현위치 계산 반경 2, 높이2
 			Vector3 pos = transform.position + 2*(new Vector3(
-				Mathf.Cos( randomAngle ),
+				Mathf.Cos( angle ),
 				0,
-				Mathf.Sin( randomAngle )
+				Mathf.Sin( angle )
 			)) + (new Vector3(0,2,0));
 		
 			Pool pool = SpawnManager.instance.GetPool("Item");
@@ -373,7 +373,7 @@ public class TankHealth : NetworkBehaviour
 		m_Setup.ResetUnit(unitId, equips, enchant, research);
 
 		// 클라이언트 리스폰
-		float hp = Global.desc.@get(unitId).RealHP(m_Setup.GetEquipLevel(EQUIP_TYPE.ARMOR));
+		float hp = Global.desc.get(unitId).RealHP(m_Setup.GetEquipLevel(EQUIP_TYPE.ARMOR));
 		
 		float adjustedHp = (info!=null) ? info.health : hp;
 		
@@ -396,7 +396,7 @@ public class TankHealth : NetworkBehaviour
 	public void CmdRequestUpgrade(int unitId, int[] equips, int enchant, int research)
 	{
 		// Only to a child of the current unit, and only with a level to spend, as PopupUpgrade offers it.
-		if (Global.desc.@get(unitId).parent_id != m_Setup.desc.id || !GetComponent<TankExp>().HasLevelToSpend)
+		if (Global.desc.get(unitId).parent_id != m_Setup.desc.id || !GetComponent<TankExp>().HasLevelToSpend)
 			return;
 
 		// 서버에 배치
@@ -626,7 +626,6 @@ public class TankHealth : NetworkBehaviour
 		targetHealth.burning = true;
 
 		GameObject owner = gameObject;
-		GameObject target = targetHealth.gameObject;
 
 		// damage hit count
 		float startDamage = UnityEngine.Random.Range(FIRE_DAMAGE_MIN, FIRE_DAMAGE_MAX) * targetHealth.MaxHP;
@@ -735,7 +734,7 @@ public class TankHealth : NetworkBehaviour
 			{
 				// Apply base damage.
 				// 관통력 연구당 +0.02
-				float penetrationWeight = (1f + 0.02f*researchLevel + 0.049999997f*this.m_Setup.upgradePenetration);
+				float penetrationWeight = (1f + 0.02f*researchLevel + 0.05f*this.m_Setup.upgradePenetration);
 				bool penetrated = (UnityEngine.Random.Range(penetrationWeight * desc.penetration_min, penetrationWeight * desc.penetration_max) > finalArmor);
 				
 
@@ -743,8 +742,8 @@ public class TankHealth : NetworkBehaviour
                 if (backAttack && !targetDesc.isNPC && UnityEngine.Random.Range(0, 100) < 15) // Fire Chance
 					{
 						targetHealth.CallRpcHitEffect( targetHealth.transform.position, FIRE_DAMAGE_COUNT, FIRE_DAMAGE_INTERVAL, "ef_flameDamage" );
-						TankHealth owner_ss = owner.GetComponent<TankHealth>();
-						targetHealth.StartCoroutine(owner_ss.ApplyFireDamageCoroutine(targetHealth));	// runs on the target, whose OnDisable clears burning
+						TankHealth ownerHealth = owner.GetComponent<TankHealth>();
+						targetHealth.StartCoroutine(ownerHealth.ApplyFireDamageCoroutine(targetHealth));	// runs on the target, whose OnDisable clears burning
 					}
 						
 				damage = UnityEngine.Random.Range(desc.damage_min, desc.damage_max);
@@ -769,7 +768,7 @@ public class TankHealth : NetworkBehaviour
 				damage += 100f/Mathf.Max(desc.clip_size, desc.damage_count);
 			
 			// enchantment percent.
-			damage = damage * (1f + 0.049999997f*enchantLevel + 0.049999997f * m_Setup.upgradeDamage);
+			damage = damage * (1f + 0.05f*enchantLevel + 0.05f * m_Setup.upgradeDamage);
 			
 			// Should be ensure that damage is greater or equal 0.
 			// 대미지는 0보다 크거나 같음이 보장되어야 한다.
