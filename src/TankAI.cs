@@ -145,18 +145,18 @@ public class TankAI : NetworkBehaviour
         float distance = (targetObject.transform.position - transform.position).magnitude;
         // The result is the angle in radians, not its tangent. For example, a target top 2 above
         // the muzzle at distance 20 gives atan(0.1), about 0.0997.
-        float thetaTan = Mathf.Atan((y1 - y0) / distance);
-        return thetaTan;
+        float theta = Mathf.Atan((y1 - y0) / distance);
+        return theta;
     }
 
     bool IsVisible(GameObject target)
     {
         Vector3 start = transform.position;
         Vector3 end = target.transform.position;
-        var gameObject = lineCast (start, end);
+        var hitObject = lineCast (start, end);
 		// A tank counts as visible only when it is the first rigidbody hit. Another tank in
 		// between hides it.
-		return gameObject == target;
+		return hitObject == target;
 	}
 
     private void setRapidEffect(bool on)
@@ -172,14 +172,14 @@ public class TankAI : NetworkBehaviour
     private void OnBufAdd(int bufId)
     {
 
-        if (bufId == 11010)
+        if (bufId == (int)TankBuf.Buf.rapid)
         {
             setRapidEffect(true);
         }
     }
     private void OnBufRemove(int bufId)
     {
-        if (bufId == 11010)
+        if (bufId == (int)TankBuf.Buf.rapid)
         {
             setRapidEffect(false);
         }
@@ -637,13 +637,13 @@ public class TankAI : NetworkBehaviour
         // by TargetRpc, and every client plays the boarding effect.
         gunnerPlayer = rideRequester;
         GetComponent<TankSetup>().NetworkgunnerName = gunnerPlayer.GetComponent<TankSetup>().m_PlayerName;
-        TankAI targetTankAI = gunnerPlayer.GetComponent<TankAI>();
-        targetTankAI.driverPlayer = gameObject;
-        targetTankAI.NetworkisGunner = true;
-        targetTankAI.SetGunner(true);
-        targetTankAI.TargetBeGunner(gunnerPlayer.GetComponent<NetworkIdentity>().connectionToClient, gameObject);
+        TankAI gunnerTankAI = gunnerPlayer.GetComponent<TankAI>();
+        gunnerTankAI.driverPlayer = gameObject;
+        gunnerTankAI.NetworkisGunner = true;
+        gunnerTankAI.SetGunner(true);
+        gunnerTankAI.TargetBeGunner(gunnerPlayer.GetComponent<NetworkIdentity>().connectionToClient, gameObject);
         TargetBeDriver(GetComponent<NetworkIdentity>().connectionToClient, gunnerPlayer);
-        targetTankAI.RpcBeGunnerEffect(gameObject.transform.position);
+        gunnerTankAI.RpcBeGunnerEffect(gameObject.transform.position);
          
     }
 
