@@ -147,16 +147,16 @@ public class GameManager : NetworkBehaviour {
 
 	public static void RemoveTank(GameObject tank)
 	{
-		TankManager newTankManager = null;
+		TankManager tankManager = null;
 		foreach (var item in m_Tanks) {
 			if (item.m_Instance == tank) {
-				newTankManager = item;
+				tankManager = item;
 				break;
 			}
 		}
 
-		if (newTankManager != null) {
-			m_Tanks.Remove (newTankManager);
+		if (tankManager != null) {
+			m_Tanks.Remove (tankManager);
 		}
 	}
 
@@ -523,8 +523,8 @@ public class GameManager : NetworkBehaviour {
 				continue;
 			}
 
-			string url = GetReconnectedKey (item, false, false);
-			item.m_Setup.CallTargetReconnect (identity.connectionToClient, url);
+			string ticket = GetReconnectedKey (item, false, false);
+			item.m_Setup.CallTargetReconnect (identity.connectionToClient, ticket);
 		}
 	}
 
@@ -565,34 +565,34 @@ public class GameManager : NetworkBehaviour {
 	/// </summary>
 	string reconnectKey = "YOUR_RECONNECT_ENCRYPTION_KEY_32";
 
-	public string GetReconnectedKey(TankManager i, bool isContinue, bool start4)
+	public string GetReconnectedKey(TankManager tank, bool isContinue, bool start4)
 	{
 		ReconnectInfo info = new ReconnectInfo ();
-		info.id = i.m_Setup.desc.id;
-		info.equips = i.m_Setup.Equips;
-		info.enchant = i.m_Setup.enchantLevel;
-		info.research = i.m_Setup.researchLevel;
+		info.id = tank.m_Setup.desc.id;
+		info.equips = tank.m_Setup.Equips;
+		info.enchant = tank.m_Setup.enchantLevel;
+		info.research = tank.m_Setup.researchLevel;
 		if (start4) {
 			// start4 swaps in the root of the parent chain and the experience for level 5.
-			info.id = GetBaseId(i.m_Setup.desc.id);
+			info.id = GetBaseId(tank.m_Setup.desc.id);
 			info.exp = GameConst.GetLevelExp (5);
 		} else {
-			info.exp = i.m_Instance.GetComponent<TankExp> ().Exp;
+			info.exp = tank.m_Instance.GetComponent<TankExp> ().Exp;
 		}
-		info.upgradeGold = i.m_Setup.upgradeGold;
-		info.upgradeSpeed = i.m_Setup.upgradeSpeed;
-		info.upgradeReload = i.m_Setup.upgradeReload;
-		info.upgradeDamage = i.m_Setup.upgradeDamage;
-		info.upgradePenetration = i.m_Setup.upgradePenetration;
+		info.upgradeGold = tank.m_Setup.upgradeGold;
+		info.upgradeSpeed = tank.m_Setup.upgradeSpeed;
+		info.upgradeReload = tank.m_Setup.upgradeReload;
+		info.upgradeDamage = tank.m_Setup.upgradeDamage;
+		info.upgradePenetration = tank.m_Setup.upgradePenetration;
 		// Continue tickets get half of max HP, or full HP when start4 is set. Plain reconnects
 		// keep the current health.
-		info.health = isContinue ? (start4 ? Global.desc.get(info.id).HP : i.m_Setup.desc.HP * 0.5f) : i.m_Health.m_CurrentHealth;
+		info.health = isContinue ? (start4 ? Global.desc.get(info.id).HP : tank.m_Setup.desc.HP * 0.5f) : tank.m_Health.m_CurrentHealth;
 		// Continue halves the score with truncation: 37 becomes 18. start4 always zeroes it.
-		info.score = start4 ? 0 : (isContinue ? ((int)(i.m_Health.m_nScore * 0.5f)) : i.m_Health.m_nScore);
-		info.posx = i.m_Instance.transform.position.x;
-		info.posy = i.m_Instance.transform.position.y;
-		info.posz = i.m_Instance.transform.position.z;
-		info.roty = i.m_Instance.transform.rotation.eulerAngles.y;
+		info.score = start4 ? 0 : (isContinue ? ((int)(tank.m_Health.m_nScore * 0.5f)) : tank.m_Health.m_nScore);
+		info.posx = tank.m_Instance.transform.position.x;
+		info.posy = tank.m_Instance.transform.position.y;
+		info.posz = tank.m_Instance.transform.position.z;
+		info.roty = tank.m_Instance.transform.rotation.eulerAngles.y;
 		info.timeStamp = Util.UnixTimeNow ();
 		info.isContinue = isContinue;
 		string infoString = Newtonsoft.Json.JsonConvert.SerializeObject (info);
