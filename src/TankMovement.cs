@@ -594,9 +594,9 @@ public class TankMovement : NetworkBehaviour
         Rigidbody rBody = GetComponent<Rigidbody>();
         // Steers toward a point 3 units further along the path. The ground point is flattened to y
         // = 0 to match the tank's plane.
-        Vector3 pointOnPathOneSecondAhead = path.GetPoint(currentPathDistance + distanceAheadFromTank);
-        pointOnPathOneSecondAhead.y = 0;
-        Vector3 dir = pointOnPathOneSecondAhead - rBody.position;
+        Vector3 pointOnPathAhead = path.GetPoint(currentPathDistance + distanceAheadFromTank);
+        pointOnPathAhead.y = 0;
+        Vector3 dir = pointOnPathAhead - rBody.position;
 
         float shortestDistanceToPoint = dir.magnitude;
 
@@ -609,7 +609,7 @@ public class TankMovement : NetworkBehaviour
         }
         else
         {
-            SetTargetTo(pointOnPathOneSecondAhead);
+            SetTargetTo(pointOnPathAhead);
             //set our new path distance.
             if (shortestDistanceToPoint < distanceAheadFromTank)
                 currentPathDistance += distanceAheadFromTank - shortestDistanceToPoint;
