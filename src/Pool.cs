@@ -26,7 +26,7 @@ public class Pool
 		GameObject go = m_Objects.Find(o => !o.activeSelf);
 		if (go == null)
 		{
-			go = Object.Instantiate(prefab, position, Quaternion.identity) as GameObject;
+			go = Object.Instantiate(prefab, position, Quaternion.identity);
 			go.name = prefab.name;
 			m_Objects.Add(go);
 		}

@@ -285,7 +285,7 @@ public class TankSetup : NetworkBehaviour
 	public static GameObject SetupUnitView (string prefabName,Transform parent)
 	{
 		GameObject prefab = PrefabHolder.instance.GetPrefab(prefabName);
-		GameObject model = Instantiate(prefab,Vector3.zero,Quaternion.identity) as GameObject;
+		GameObject model = Instantiate(prefab,Vector3.zero,Quaternion.identity);
 		model.name = "TankRenderers";
 		model.transform.SetParent(parent,false);
 		model.SetActive(true);
