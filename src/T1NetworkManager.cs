@@ -55,7 +55,7 @@ public class T1NetworkManager : NetworkManager
 	}
 
 	// The game's web server.
-	public static void PostCommand(string path, la<string> args, Action<string> callback)
+	public static void PostCommand(string path, ArgumentList<string> args, Action<string> callback)
 	{
 		WebServer.Post(path, args, callback);
 	}

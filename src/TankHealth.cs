@@ -209,7 +209,7 @@ public class TankHealth : NetworkBehaviour
 		{
 			T1NetworkManager.PostCommand(
 				"/user/result.php",
-				new la<string>(resultInfo),
+				new ArgumentList<string>(resultInfo),
 				null);
 		}
 

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 /// <summary>
 /// A list made from its items, for the web server's arguments.
 /// </summary>
-public class la<T> : List<T>
+public class ArgumentList<T> : List<T>
 {
-	public la(params T[] items) : base(items)
+	public ArgumentList(params T[] items) : base(items)
 	{
 	}
 }
