@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Issue 3, combat: AI targeting and fire, shot damage, kills, the leaderboard, effects and labels.
+/// Combat: AI targeting and fire, shot damage, kills, the leaderboard, effects and labels.
 /// </summary>
 public class CombatTests : Play
 {

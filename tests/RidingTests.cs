@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Job 14: the host's tank drives, a tank on a remote connection rides as its gunner.
+// Riding: the host's tank drives, a tank on a remote connection rides as its gunner.
 public class RidingTests : Play
 {
 	GameObject driver, rider;
